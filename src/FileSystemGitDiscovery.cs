@@ -31,7 +31,9 @@ public sealed class FileSystemGitDiscovery : IGitRepositoryDiscovery
         }
 
         ConcurrentDictionary<string, byte> seen =
-            new(StringComparer.OrdinalIgnoreCase);
+            new(OperatingSystem.IsWindows() || OperatingSystem.IsMacOS()
+                ? StringComparer.OrdinalIgnoreCase
+                : StringComparer.Ordinal);
 
         // Breadth-first walk, so shallower repositories are yielded before deeper ones.
         Queue<string> pending = new();
@@ -80,8 +82,9 @@ public sealed class FileSystemGitDiscovery : IGitRepositoryDiscovery
 
                     string normalized = Path.GetFullPath(repoPath);
 
-                    // Paths are compared case-insensitively, so two spellings of one folder count
-                    // as one repository, and the first one found wins.
+                    // On Windows and macOS, whose file systems ignore case, paths are compared
+                    // case-insensitively, so two spellings of one folder count as one repository,
+                    // and the first one found wins.
                     if (!seen.TryAdd(normalized, 0))
                     {
                         continue;

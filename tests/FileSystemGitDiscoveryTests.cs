@@ -68,6 +68,16 @@ public sealed class FileSystemGitDiscoveryTests : IDisposable
     }
 
     [Fact]
+    public async Task KeepsSiblingsWhoseNamesDifferOnlyInCase()
+    {
+        MakeRepository("repo", null);
+        MakeRepository("Repo", null);
+
+        // Two folders on a case-sensitive file system, one where case is ignored.
+        Assert.Equal(Directory.GetDirectories(_root).Length, (await DiscoverAsync(_root)).Count);
+    }
+
+    [Fact]
     public async Task DetachedOrMissingHeadGivesEmptyBranch()
     {
         MakeRepository("detached", "0123456789abcdef0123456789abcdef01234567\n");
