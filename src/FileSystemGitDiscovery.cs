@@ -73,7 +73,7 @@ public sealed class FileSystemGitDiscovery : IGitRepositoryDiscovery
                 // itself is never queued, so its contents are not walked.
                 if (folderName.Equals(GitDirName, StringComparison.OrdinalIgnoreCase))
                 {
-                    string? repoPath = Path.GetDirectoryName(subDirectory) ?? subDirectory;
+                    string? repoPath = Path.GetDirectoryName(subDirectory);
 
                     if (repoPath is null)
                     {
